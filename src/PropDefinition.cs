@@ -6,7 +6,7 @@ namespace SlapContest
     /// One asset per kind of prop.
     /// </summary>
     [CreateAssetMenu(menuName = "SlapContest/Prop Definition", fileName = "PropDefinition")]
-    public class PropDefinition : ScriptableObject
+    public partial class PropDefinition : ScriptableObject
     {
         public string displayName = "Стул";
         public PropCategory category;
