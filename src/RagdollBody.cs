@@ -325,7 +325,11 @@ namespace SlapContest
         /// </summary>
         internal void ReportCollision(Collision collision)
         {
-            if (CurrentMode != Mode.Physical) return;
+            if (CurrentMode != Mode.Physical)
+            {
+                TakeHumanHit(collision);
+                return;
+            }
 
             // Столкновения собственных костей между собой пропускаем.
             if (collision.rigidbody != null && collision.rigidbody.transform.IsChildOf(transform))
@@ -333,6 +337,30 @@ namespace SlapContest
 
             TryBoostBounce(collision);
             Collided?.Invoke(collision);
+        }
+
+        /// <summary>
+        /// Прохожий (secondaryProjectile), в которого влетела кость тела в полёте, получает удар
+        /// по тому же правилу, что и пощёчина, и становится снарядом сам.
+        /// </summary>
+        void TakeHumanHit(Collision collision)
+        {
+            if (config == null || !config.secondaryProjectile || collision.rigidbody == null) return;
+            RagdollBody hitter = collision.rigidbody.GetComponentInParent<RagdollBody>();
+            if (hitter == null || hitter == this || hitter.CurrentMode != Mode.Physical) return;
+
+            float speed = collision.relativeVelocity.magnitude;
+            ImpactOutcome outcome = SlapHand.Outcome(config, speed);
+            if (outcome == ImpactOutcome.Whiff) return;
+
+            // relativeVelocity is this body's velocity minus the hitter's, so the hitter moves
+            // along its negative.
+            Vector3 direction = (-collision.relativeVelocity.normalized + Vector3.up * config.upwardBias).normalized;
+            Vector3 point = collision.contactCount > 0 ? collision.GetContact(0).point : transform.position;
+            if (outcome == ImpactOutcome.Launch) Launch(direction * speed * config.impulsePerSpeed, point);
+            else Stagger(direction, speed);
+
+            GameEvents.RaiseHumanHit(new HumanHitInfo(this, point, speed));
         }
 
         /// <summary>
