@@ -39,6 +39,7 @@ namespace SlapContest
         PhysicsMaterial runtimeMaterial;
         int boostedBounces;
         float lastBoostTime = -999f;
+        float lastHumanHitTime = -999f;
         bool initialised;
 
         // --- Init ---------------------------------------------------
@@ -351,7 +352,9 @@ namespace SlapContest
 
             float speed = collision.relativeVelocity.magnitude;
             ImpactOutcome outcome = SlapHand.Outcome(config, speed);
-            if (outcome == ImpactOutcome.Whiff) return;
+            // One impact touching several bones counts once within 0.08 s, as a bounce does.
+            if (outcome == ImpactOutcome.Whiff || Time.time - lastHumanHitTime < 0.08f) return;
+            lastHumanHitTime = Time.time;
 
             // relativeVelocity is this body's velocity minus the hitter's, so the hitter moves
             // along its negative.
