@@ -13,14 +13,12 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static int frameCount { get; internal set; }
         public static float fixedDeltaTime { get; set; }
         public static float timeScale { get; set; }
 
         internal static void Reset()
         {
             time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
-            frameCount = 0;
             fixedDeltaTime = 0.02f;
             timeScale = 1f;
         }
@@ -84,7 +82,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.Error.WriteLine(message);
         public static void LogError(object message) => Console.Error.WriteLine(message);
     }

@@ -14,7 +14,6 @@ namespace UnityEngine
 
     public class PhysicsMaterial : Object
     {
-        public PhysicsMaterial() { }
         public PhysicsMaterial(string name) { this.name = name; }
 
         public float bounciness;
@@ -107,8 +106,6 @@ namespace UnityEngine
 
         public Collider collider { get; }
         public Rigidbody rigidbody { get; }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
         public Vector3 relativeVelocity { get; }
         public int contactCount => 1;
         public ContactPoint GetContact(int index) => contact;
