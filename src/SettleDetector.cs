@@ -21,7 +21,7 @@ namespace SlapContest
 
         private void Awake()
         {
-            Instance = this;
+            if (Instance == null) Instance = this;
             if (config == null) config = Bootstrap.Rules;
         }
 
@@ -58,11 +58,11 @@ namespace SlapContest
         {
             if (!watching || config == null) return;
 
-            // Destroyed and kinematic bodies carry no energy.
+            // Destroyed, hidden and kinematic bodies carry no energy.
             float energy = 0f;
             foreach (Rigidbody rb in tracked)
             {
-                if (rb == null || rb.isKinematic) continue;
+                if (rb == null || rb.isKinematic || !rb.gameObject.activeInHierarchy) continue;
                 energy += 0.5f * rb.mass * rb.linearVelocity.sqrMagnitude;
             }
 

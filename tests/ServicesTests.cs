@@ -28,6 +28,9 @@ namespace SlapContest.Tests
 				child = new GameObject("Ledger");
 				child.transform.SetParent(second.transform);
 				child.AddComponent<ScoreLedger>();
+				var settle = new GameObject("Settle");
+				settle.transform.SetParent(second.transform);
+				settle.AddComponent<SettleDetector>();
 			});
 			World.Run(World.Frame);
 
@@ -35,6 +38,7 @@ namespace SlapContest.Tests
 			Assert.True(child == null);
 			Assert.Same(first, Bootstrap.Instance);
 			Assert.Same(w.Ledger, Bootstrap.Ledger);
+			Assert.Same(w.Settle, SettleDetector.Instance);
 		}
 	}
 }

@@ -18,12 +18,16 @@ namespace SlapContest.Tests
 			carried.isKinematic = true;
 			carried.linearVelocity = Vector3.forward * 10f;
 			settle.Track(carried);
+			var broken = new GameObject("Broken").AddComponent<Rigidbody>();
+			settle.Track(broken);
 
 			settle.BeginWatching();
 			World.Run(1f);
 			Assert.False(settle.IsAtRest);
 
 			Object.Destroy(falling.gameObject);
+			broken.linearVelocity = new Vector3(0f, -1.3f, 2.4f);
+			broken.gameObject.SetActive(false);
 			World.Run(0.5f);
 			Assert.False(settle.IsAtRest);
 			World.Run(0.2f);
