@@ -27,11 +27,11 @@ namespace SlapContest
 
         /// <summary>
         /// Unity runs an IEnumerator Start as a coroutine. In SingleScene mode, or when the arena
-        /// is already loaded, only the markers are looked up.
+        /// is already loaded or a reset is loading it, only the markers are looked up.
         /// </summary>
         private IEnumerator Start()
         {
-            if (mode == Mode.AdditiveScene && loadOnStart && !IsArenaLoaded())
+            if (mode == Mode.AdditiveScene && loadOnStart && !IsBusy && !IsArenaLoaded())
             {
                 yield return LoadArena();
             }
@@ -89,6 +89,9 @@ namespace SlapContest
 
         private bool IsArenaLoaded()
         {
+            // An arena loaded before this loader, e.g. opened together with it in the editor, is
+            // found by name; otherwise the first check would load a second copy.
+            if (!arenaScene.IsValid()) arenaScene = SceneManager.GetSceneByName(arenaSceneName);
             return arenaScene.IsValid() && arenaScene.isLoaded;
         }
 

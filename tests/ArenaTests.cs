@@ -46,6 +46,19 @@ namespace SlapContest.Tests
 		}
 
 		[Fact]
+		public void AdditiveArenaAlreadyLoadedBeforeStartIsNotLoadedAgain()
+		{
+			var w = new World();
+			StandIn.AddScene("Arena", () => Markers(Vector3.zero));
+			SceneManager.LoadSceneAsync("Arena", LoadSceneMode.Additive);
+			w.Services(ArenaLoader.Mode.AdditiveScene);
+			World.Run(0.1f);
+
+			Assert.Single(Object.FindObjectsByType<ArenaMarkers>(FindObjectsSortMode.None));
+			Assert.NotNull(w.Arena.Markers);
+		}
+
+		[Fact]
 		public void SingleSceneOnlyRefreshesMarkersThatFallBackAndBoundTheRoom()
 		{
 			StandIn.Reset();
