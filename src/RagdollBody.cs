@@ -115,9 +115,9 @@ namespace SlapContest
             // The per-bone mass floor is held between 0.2% and 8% of the total.
             float minBodyMass = total * Mathf.Clamp(config.minBodyMassShare, 0.002f, 0.08f);
             float headMass = headBody != null ? total * Mathf.Clamp01(config.headMassShare) : 0f;
-            float prototypeLimbMass = 0f;
+            float baseLimbMass = 0f;
             for (int i = 0; i < bodies.Length; i++)
-                if (bodies[i] != headBody) prototypeLimbMass += baseMasses[i];
+                if (bodies[i] != headBody) baseLimbMass += baseMasses[i];
 
             float remaining = Mathf.Max(total - headMass, 0.1f);
             for (int i = 0; i < bodies.Length; i++)
@@ -130,21 +130,21 @@ namespace SlapContest
                 // every bone, head included. The floor can push the sum above total.
                 float distributedMass = rb == headBody
                     ? headMass
-                    : prototypeLimbMass > 0.0001f
-                        ? remaining * baseMasses[i] / prototypeLimbMass
+                    : baseLimbMass > 0.0001f
+                        ? remaining * baseMasses[i] / baseLimbMass
                         : remaining / bodies.Length;
                 // Head and pelvis get the main angular damping and ContinuousDynamic. Other bones
                 // get limb damping and the cheaper speculative mode.
-                bool deriveAngularResistance = rb == headBody || rb == pelvis;
+                bool isCoreBone = rb == headBody || rb == pelvis;
 
                 rb.mass = Mathf.Max(minBodyMass, distributedMass);
                 rb.linearDamping = config.linearDamping;
-                rb.angularDamping = deriveAngularResistance
+                rb.angularDamping = isCoreBone
                     ? config.angularDamping
                     : config.limbAngularDamping;
                 rb.maxAngularVelocity = config.maxAngularVelocity;
                 rb.interpolation = RigidbodyInterpolation.Interpolate;
-                rb.collisionDetectionMode = deriveAngularResistance
+                rb.collisionDetectionMode = isCoreBone
                     ? CollisionDetectionMode.ContinuousDynamic
                     : CollisionDetectionMode.ContinuousSpeculative;
             }
@@ -378,8 +378,7 @@ namespace SlapContest
             // One impact touching several bones boosts only once within 0.08 s.
             if (Time.time - lastBoostTime < 0.08f) return;
 
-            Vector3 relative = collision.relativeVelocity;
-            float impactSpeed = relative.magnitude;
+            float impactSpeed = collision.relativeVelocity.magnitude;
             if (impactSpeed < config.bounceThresholdSpeed) return;
             if (collision.contactCount == 0) return;
 
@@ -391,15 +390,15 @@ namespace SlapContest
             float total = TotalMass(out _);
             if (total <= 0.0001f) return;
 
-            Vector3 momentumPerMass = Vector3.zero;
+            Vector3 momentum = Vector3.zero;
             foreach (Rigidbody rb in bodies)
             {
                 if (rb == null || rb.isKinematic) continue;
-                momentumPerMass += rb.linearVelocity * rb.mass;
+                momentum += rb.linearVelocity * rb.mass;
             }
 
             // Mass-weighted average velocity of the whole body.
-            Vector3 bodyVelocity = momentumPerMass / total;
+            Vector3 bodyVelocity = momentum / total;
             Vector3 direction = bodyVelocity;
             if (direction.sqrMagnitude < 0.000001f) direction = normal;
             // A direction heading into the surface is mirrored so it points away from it.
@@ -408,9 +407,8 @@ namespace SlapContest
 
             // A bounceLift of 0 keeps just the reflected direction. Otherwise the lift goes along
             // the normal, plus half of it straight up.
-            relative = direction.normalized + normal * config.bounceLift
-                       + Vector3.up * (config.bounceLift * 0.5f);
-            direction = relative.normalized;
+            direction = (direction.normalized + normal * config.bounceLift
+                         + Vector3.up * (config.bounceLift * 0.5f)).normalized;
 
             float decay = Mathf.Pow(config.bounceDecay, boostedBounces);
             // With gain 1.5, min 6, decay 0.7 and an impact of 8 on the third boost, the speed is
